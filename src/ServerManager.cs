@@ -21,7 +21,7 @@ public class ServerManager : MonoBehaviour
         }
     }
 
-    private string URI = "https://game-api.example/api/info/";
+    [SerializeField] private string URI = "https://game-api.example/api/info/";
 
     private ServerManager()
     {

@@ -18,7 +18,7 @@ public class SoftCurrency : MonoBehaviour
         StartCoroutine("DestroyIfNotCollected");
     }
 
-    public void WaitUntilCollectPermission(float t)
+    public void WaitUntilCollectPermission(float t = 1f)
     {
         _allowCollect = false;
         StartCoroutine(CollectPermissionTimer(t));

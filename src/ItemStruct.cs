@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public struct ItemStruct
+{
+    public List<Item> items;
+}

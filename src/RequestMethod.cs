@@ -1,0 +1,5 @@
+public enum RequestMethod
+{
+    GET,
+    POST
+}
