@@ -121,16 +121,14 @@ namespace Host
 
         private static void Tap(GameObject go)
         {
-            var button = go.GetComponent<Button>();
-            if (button != null)
-            {
-                button.onClick.Invoke();
-                return;
-            }
+            // A button gets the press and release too, for the pointer handlers wired on it (the
+            // unit cards' hold-to-fill), then its click.
             PointAt(go);
             Send(go, "OnMouseDown");
             Send(go, "OnMouseUp");
-            Send(go, "OnMouseUpAsButton");
+            var button = go.GetComponent<Button>();
+            if (button != null) button.onClick.Invoke();
+            else Send(go, "OnMouseUpAsButton");
         }
 
         private IEnumerable<bool> Hold(GameObject go, float seconds)

@@ -86,11 +86,10 @@ public class DataManager : MonoBehaviour
         LoadUserName();
         LoadLastLogin();
         StartCoroutine(nameof(WaitTime));
-        LoadUserDataFromServer();
-
         var tStage = LoadItem("tutorialStage");
         _tutorialStage = tStage == "" ? _stage > 3 ? -1 : 0 : int.Parse(tStage);
-        
+        LoadUserDataFromServer();
+
         StartCoroutine(nameof(ScheduledUpdate));
         StartCoroutine(LoadGame());
         Application.quitting += UpdateServerOnQuit;

@@ -94,6 +94,17 @@ namespace Game.Tests
             return $"{u.Type} {u.Level}";
         }
 
+        public string Dialogue
+        {
+            get
+            {
+                var box = GameObject.Find("DialogueBox");
+                return box == null ? null : box.transform.Find("DialogueText").GetComponent<UnityEngine.UI.Text>().text;
+            }
+        }
+
+        public string Text(string name) => Session.Named(name, 1).GetComponent<UnityEngine.UI.Text>().text;
+
         /// <summary>Quits the game as ExitApp does (Application.quitting runs).</summary>
         public void Quit()
         {
