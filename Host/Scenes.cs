@@ -95,7 +95,6 @@ namespace Host
             Set(rabbitManager, "speed", 4f);
 
             foreach (var go in EngineHost.SceneObjects.Where(g => g.transform.parent == null).ToList()) Fill(go);
-            music.GetComponent<AudioSource>().loop = true;
         }
 
         private static GameConstants BuildConstants()

@@ -134,7 +134,6 @@ namespace Host
         private IEnumerable<bool> Hold(GameObject go, float seconds)
         {
             PointAt(go);
-            Input.mouseHeld = true;
             Send(go, "OnMouseDown");
             var frames = (int)Math.Round(seconds / EngineHost.FrameSeconds);
             for (var i = 0; i < frames; i++)
@@ -143,7 +142,6 @@ namespace Host
                 Send(go, "OnMouseDrag");
                 yield return true;
             }
-            Input.mouseHeld = false;
             if (go == null) yield break;
             Send(go, "OnMouseUp");
             Send(go, "OnMouseUpAsButton");
@@ -166,7 +164,6 @@ namespace Host
             var a = camera.WorldToScreenPoint(start.transform.position);
             var b = camera.WorldToScreenPoint(end.transform.position);
             Input.mousePosition = a;
-            Input.mouseHeld = true;
             Send(pressed, "OnMouseDown");
             yield return true;
             const int steps = 10;
@@ -177,7 +174,6 @@ namespace Host
                 Send(pressed, "OnMouseDrag");
                 yield return true;
             }
-            Input.mouseHeld = false;
             if (pressed == null) yield break;
             Send(pressed, "OnMouseUp");
             if (Physics2D.OverlapPointAll(end.transform.position).FirstOrDefault()?.gameObject == pressed)

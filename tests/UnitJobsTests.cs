@@ -86,6 +86,24 @@ namespace Game.Tests
             Assert.Equal(10, DataManager.Instance.Coin);
         }
 
+        [Theory]
+        [InlineData(-1, 2)]
+        [InlineData(0, 4)]
+        public void StrongPlayersDoubleAUnitsHit(int powerUp, float damage)
+        {
+            var folder = Play.PastTutorial(units: "[{\"Type\":0,\"Level\":1,\"TileIndex\":2}]");
+            if (powerUp >= 0) PlayerPrefs.SetInt("SPU", powerUp);
+            var play = Play.Start(folder);
+            if (powerUp >= 0) play.Do("tap ShowAd");
+            var archer = GameManager.Instance.Players[0];
+            var enemy = Object.Instantiate(GameConstants.Instance.Enemies[0].Units[3],
+                archer.transform.position + Vector3.right * 4, Quaternion.identity).GetComponent<EnemyBase>();
+            GameManager.Instance.gameState = GameManager.GameStatus.InBattleMode;
+
+            play.Wait(1.1f);
+            Assert.Equal(enemy.BaseHealth - damage, enemy.Health);
+        }
+
         [Fact]
         public void TooFewUnitsLoseTheStageAndTheBoardIsRebuiltFromTheSavedUnits()
         {

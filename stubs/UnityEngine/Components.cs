@@ -52,8 +52,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public int sortingOrder;
-        public Material material;
 
         /// <summary>Inside the main camera's view.</summary>
         public bool isVisible
@@ -75,16 +73,17 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         private bool _loop = true;
-        private bool _playing;
-
-        public bool isPlaying => _playing;
 
         /// <summary>Like the engine's module, a handle that writes through to its system.</summary>
         public MainModule main => new MainModule(this);
 
-        public void Play(bool withChildren = true) => _playing = true;
+        public void Play(bool withChildren = true)
+        {
+        }
 
-        public void Stop(bool withChildren = true) => _playing = false;
+        public void Stop(bool withChildren = true)
+        {
+        }
 
         public struct MainModule
         {
@@ -103,19 +102,9 @@ namespace UnityEngine
         }
     }
 
-    public class AudioClip : Object
-    {
-    }
-
     public class AudioSource : Behaviour
     {
         public float volume = 1f;
-        public AudioClip clip;
-        public bool loop;
-
-        public void Play()
-        {
-        }
     }
 
     /// <summary>Keeps its bools. Events stand in for animation clips: while a bool is true, named
@@ -183,7 +172,7 @@ namespace UnityEngine
     /// <summary>An axis-aligned box around the object's position plus the offset.</summary>
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1, 1);
 
         internal override bool Overlaps(Vector2 center, Vector2 other)
         {
@@ -231,7 +220,6 @@ namespace UnityEngine.Audio
             return true;
         }
 
-        public bool GetFloat(string name, out float value) => _values.TryGetValue(name, out value);
     }
 }
 

@@ -37,9 +37,6 @@ namespace UnityEngine
         /// <summary>The game asked to quit (Application.Quit); the host ends its loop.</summary>
         public static bool QuitRequested { get; internal set; }
 
-        /// <summary>Frames wait for real time (0.02 s each); the tests may turn this off.</summary>
-        public static bool Pacing { get; set; } = true;
-
         /// <summary>The loaded objects in the order they were made, prefabs left out.</summary>
         public static IEnumerable<GameObject> SceneObjects => _objects.Where(o => !o._destroyed).ToList();
 
@@ -137,7 +134,6 @@ namespace UnityEngine
 
         private static void Pace()
         {
-            if (!Pacing) return;
             var now = _clock.Elapsed.TotalSeconds;
             if (_nextFrameAt - now > 0.0005)
                 System.Threading.Thread.Sleep(TimeSpan.FromSeconds(_nextFrameAt - now));

@@ -159,18 +159,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => _components.Where(c => c is T && !c._destroyed).Cast<T>().ToArray();
 
-        public T GetComponentInChildren<T>()
-        {
-            var own = GetComponent(typeof(T));
-            if (own != null) return (T)(object)own;
-            foreach (Transform child in transform)
-            {
-                var found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null) return found;
-            }
-            return default;
-        }
-
         public void SendMessage(string methodName, object value = null,
             SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
@@ -208,7 +196,6 @@ namespace UnityEngine
         public T GetComponent<T>() => _go.GetComponent<T>();
         public Component GetComponent(Type type) => _go.GetComponent(type);
         public T[] GetComponents<T>() => _go.GetComponents<T>();
-        public T GetComponentInChildren<T>() => _go.GetComponentInChildren<T>();
 
         public void SendMessage(string methodName, object value = null,
             SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
@@ -250,7 +237,6 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) => EngineHost.StopCoroutines(this, c => c.methodName == methodName);
         public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutines(this, c => c.root == routine);
         public void StopCoroutine(Coroutine routine) => EngineHost.StopCoroutines(this, c => c == routine);
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this, c => true);
 
         public static void print(object message) => Debug.Log(message);
     }
@@ -296,8 +282,6 @@ namespace UnityEngine
             set => localRotation = Quaternion.Euler(value);
         }
 
-        public Vector3 lossyScale => localScale;
-
         public Transform parent
         {
             get => _parent;
@@ -324,7 +308,6 @@ namespace UnityEngine
             position += relativeTo == Space.Self ? localRotation * translation : translation;
 
         public Vector3 InverseTransformPoint(Vector3 p) => p - position;
-        public Vector3 TransformPoint(Vector3 p) => position + p;
 
         public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
     }

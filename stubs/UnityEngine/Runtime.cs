@@ -13,28 +13,21 @@ namespace UnityEngine
     public static class Time
     {
         private static double _time;
-        private static double _unscaledTime;
 
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => EngineHost.FrameSeconds;
-        public static float fixedDeltaTime => EngineHost.FrameSeconds;
         public static float time => (float)_time;
-        public static float unscaledTime => (float)_unscaledTime;
-        public static int frameCount => EngineHost.frameCount;
         internal static double timeAsDouble => _time;
 
         internal static void Advance()
         {
             deltaTime = EngineHost.FrameSeconds * timeScale;
             _time += deltaTime;
-            _unscaledTime += EngineHost.FrameSeconds;
         }
 
         internal static void Reset()
         {
             _time = 0;
-            _unscaledTime = 0;
             deltaTime = 0;
             timeScale = 1f;
         }
@@ -43,7 +36,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
 
         public static void LogException(Exception e)
@@ -56,9 +48,6 @@ namespace UnityEngine
     public static class Application
     {
         public static event Action quitting;
-
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
 
         /// <summary>True only while the loaded Game.dll still matches the SHA-256 its build
         /// recorded beside it (Game.dll.sha256), as a player build checks its own integrity.</summary>
@@ -172,9 +161,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Escape = 27,
-        Space = 32,
-        Return = 13
+        Escape = 27
     }
 
     /// <summary>Set by the host: the pointer position in screen pixels, and keys released this
@@ -184,10 +171,8 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> _keysUp = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; set; }
-        public static bool mouseHeld { get; set; }
 
         public static bool GetKeyUp(KeyCode key) => _keysUp.Contains(key);
-        public static bool GetMouseButton(int button) => button == 0 && mouseHeld;
 
         public static void ReleaseKey(KeyCode key) => _keysUp.Add(key);
 
@@ -197,7 +182,6 @@ namespace UnityEngine
         {
             _keysUp.Clear();
             mousePosition = Vector3.zero;
-            mouseHeld = false;
         }
     }
 

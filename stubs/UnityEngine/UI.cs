@@ -8,29 +8,20 @@ using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
-    public delegate void UnityAction<T0>(T0 arg0);
-
-    /// <summary>Listeners added in code, and persistent calls (a target and a method name, as the
-    /// inspector wires them; an Instantiate points them at the copy).</summary>
+    /// <summary>Persistent calls: a target and a method name, as the inspector wires them; an
+    /// Instantiate points them at the copy.</summary>
     public abstract class UnityEventBase
     {
         private List<(Object target, string method)> _persistent = new List<(Object, string)>();
 
         public void AddPersistentCall(Object target, string methodName) => _persistent.Add((target, methodName));
 
-        public IEnumerable<(Object target, string method)> PersistentCalls => _persistent;
-
         internal UnityEventBase CloneWith(Func<Object, Object> remap)
         {
             var copy = (UnityEventBase)MemberwiseClone();
             copy._persistent = _persistent.Select(p => (remap(p.target), p.method)).ToList();
-            copy.CopyListeners();
             return copy;
         }
-
-        protected abstract void CopyListeners();
 
         protected void InvokePersistent(object arg, bool hasArg)
         {
@@ -59,35 +50,12 @@ namespace UnityEngine.Events
 
     public class UnityEvent : UnityEventBase
     {
-        private List<UnityAction> _listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
-
-        public void Invoke()
-        {
-            InvokePersistent(null, false);
-            foreach (var l in _listeners.ToList()) l();
-        }
-
-        protected override void CopyListeners() => _listeners = new List<UnityAction>(_listeners);
+        public void Invoke() => InvokePersistent(null, false);
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
-        private List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
-
-        public void Invoke(T0 arg)
-        {
-            InvokePersistent(arg, true);
-            foreach (var l in _listeners.ToList()) l(arg);
-        }
-
-        protected override void CopyListeners() => _listeners = new List<UnityAction<T0>>(_listeners);
+        public void Invoke(T0 arg) => InvokePersistent(arg, true);
     }
 }
 
@@ -117,7 +85,6 @@ namespace UnityEngine.UI
         {
         }
 
-        public bool interactable = true;
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
@@ -155,7 +122,6 @@ namespace UnityEngine.UI
     {
         public bool horizontal = true;
         public bool vertical = true;
-        public RectTransform content;
     }
 
     public class VerticalLayoutGroup : Behaviour
@@ -176,7 +142,6 @@ namespace UnityEngine.EventSystems
                 if (_current == null) _current = Object.FindObjectOfType<EventSystem>();
                 return _current;
             }
-            set => _current = value;
         }
 
         public GameObject currentSelectedGameObject { get; set; }
