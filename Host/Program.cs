@@ -45,7 +45,7 @@ namespace Host
             while (!session.Ended)
             {
                 if (command == null && lines.TryTake(out var next)) command = session.Steps(next).GetEnumerator();
-                while (command != null && !command.MoveNext())
+                while (command != null && !Advance(command))
                 {
                     command = lines.TryTake(out next) ? session.Steps(next).GetEnumerator() : null;
                 }
@@ -55,6 +55,20 @@ namespace Host
             // Requests sent on quit get a moment to reach the server.
             Thread.Sleep(1000);
             return 0;
+        }
+
+        /// <summary>A command that fails says so and the game goes on.</summary>
+        private static bool Advance(IEnumerator<bool> command)
+        {
+            try
+            {
+                return command.MoveNext();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("command failed: " + e.Message);
+                return false;
+            }
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Host
             switch (parts[0])
             {
                 case "tap":
-                    var tapped = Named(parts.ElementAtOrDefault(1), parts.Length > 2 ? int.Parse(parts[2]) : 1);
+                    var tapped = Named(parts.ElementAtOrDefault(1), int.TryParse(parts.ElementAtOrDefault(2), out var n) ? n : 1);
                     if (tapped != null) Tap(tapped);
                     yield return true;
                     break;
