@@ -117,7 +117,7 @@ namespace Host
         private static void PointAt(GameObject go) =>
             Input.mousePosition = Camera.main == null ? Vector3.zero : Camera.main.WorldToScreenPoint(go.transform.position);
 
-        private static void Send(GameObject go, string message) => go.SendMessage(message, null, SendMessageOptions.DontRequireReceiver);
+        private static void Send(GameObject go, string message) => go.SendMessage(message, SendMessageOptions.DontRequireReceiver);
 
         private static void Tap(GameObject go)
         {

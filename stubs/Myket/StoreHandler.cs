@@ -42,7 +42,6 @@ namespace Myket
         private Action<Purchase> _onPurchaseFinished;
         private Action<string> _onUserCancelPurchase;
         private Action<string, string> _onConsumeFinished;
-        private Action<int, string> _onError;
 
         private readonly List<Purchase> _unconsumedPurchases = new List<Purchase>();
         private string _nextPurchaseToken;
@@ -69,7 +68,6 @@ namespace Myket
             _onPurchaseFinished = onPurchaseFinished;
             _onUserCancelPurchase = onUserCancelPurchase;
             _onConsumeFinished = onConsumeFinished;
-            _onError = onError;
 
             Console.WriteLine("[Myket] SetUpBillingService: " + _unconsumedPurchases.Count + " unconsumed purchase(s)");
             _onSetupFinished?.Invoke();
@@ -82,12 +80,6 @@ namespace Myket
         /// </summary>
         public void BuyProduct(string productId, string type)
         {
-            if (_onPurchaseFinished == null && _onUserCancelPurchase == null)
-            {
-                Console.WriteLine("[Myket] BuyProduct " + productId + ": billing service not set up, ignored");
-                return;
-            }
-
             if (_nextPurchaseToken != null)
             {
                 var purchase = new Purchase { productId = productId, purchaseToken = _nextPurchaseToken };
@@ -102,21 +94,10 @@ namespace Myket
             _onUserCancelPurchase?.Invoke("User cancelled the purchase");
         }
 
-        /// <summary>
-        /// Consumes an unconsumed purchase and answers onConsumeFinished; a purchase that is not
-        /// held answers onError.
-        /// </summary>
+        /// <summary>Consumes the purchase and answers onConsumeFinished.</summary>
         public void ConsumePurchase(string productId, string token)
         {
-            var purchase = _unconsumedPurchases.Find(p => p.productId == productId && p.purchaseToken == token);
-            if (purchase == null)
-            {
-                Console.WriteLine("[Myket] ConsumePurchase " + productId + ": no such unconsumed purchase");
-                _onError?.Invoke(8, "Item not owned");
-                return;
-            }
-
-            _unconsumedPurchases.Remove(purchase);
+            _unconsumedPurchases.RemoveAll(p => p.productId == productId && p.purchaseToken == token);
             Console.WriteLine("[Myket] ConsumePurchase " + productId + " (token " + token + ")");
             _onConsumeFinished?.Invoke(productId, token);
         }

@@ -11,10 +11,6 @@ namespace TapsellSDK
         public string adId;
         public string zoneId;
 
-        public TapsellAd()
-        {
-        }
-
         public TapsellAd(string zoneId)
         {
             this.zoneId = zoneId;
@@ -24,24 +20,11 @@ namespace TapsellSDK
 
     public class TapsellError
     {
-        public string zoneId;
         public string message;
-
-        public TapsellError()
-        {
-        }
-
-        public TapsellError(string zoneId, string message)
-        {
-            this.zoneId = zoneId;
-            this.message = message;
-        }
     }
 
     public class TapsellShowOptions
     {
-        public const int ROTATION_LOCKED_PORTRAIT = 1;
-        public const int ROTATION_LOCKED_LANDSCAPE = 2;
         public const int ROTATION_UNLOCKED = 3;
 
         public bool backDisabled = false;
@@ -52,10 +35,7 @@ namespace TapsellSDK
 
     public class TapsellAdFinishedResult
     {
-        public string adId;
-        public string zoneId;
         public bool completed;
-        public bool rewarded;
     }
 
     public static class Tapsell
@@ -104,40 +84,13 @@ namespace TapsellSDK
         }
 
         /// <summary>
-        /// Plays the ad to its end: writes one line and tells the reward listener that the view
-        /// was completed. A listener whose target is a destroyed engine object is not called.
+        /// Plays the ad to its end: writes one line and tells the reward listener (the one set
+        /// last) that the view was completed.
         /// </summary>
         public static void ShowAd(TapsellAd ad, TapsellShowOptions showOptions)
         {
-            if (ad == null)
-            {
-                Console.WriteLine("[Tapsell] ShowAd: no ad to show");
-                return;
-            }
-
             Console.WriteLine("[Tapsell] ShowAd " + ad.adId + " (zone " + ad.zoneId + "): played to the end");
-            var result = new TapsellAdFinishedResult
-            {
-                adId = ad.adId,
-                zoneId = ad.zoneId,
-                completed = true,
-                rewarded = true
-            };
-
-            var listener = _rewardListener;
-            if (listener == null)
-            {
-                return;
-            }
-
-            foreach (var d in listener.GetInvocationList())
-            {
-                if (d.Target is UnityEngine.Object o && o == null)
-                {
-                    continue;
-                }
-                ((Action<TapsellAdFinishedResult>)d).Invoke(result);
-            }
+            _rewardListener?.Invoke(new TapsellAdFinishedResult { completed = true });
         }
 
         public static void SetRewardListener(Action<TapsellAdFinishedResult> listener)

@@ -15,7 +15,7 @@ namespace UnityEngine
         public Rect rect = new Rect(0, 0, 1, 1);
 
         public static Camera main =>
-            EngineHost.SceneObjects.Where(g => g.tag == "MainCamera" && g.activeInHierarchy)
+            EngineHost.Live.Where(g => g.tag == "MainCamera" && g.activeInHierarchy)
                 .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
 
         private float UnitsPerPixel => 2 * orthographicSize / Screen.height;
@@ -139,7 +139,7 @@ namespace UnityEngine
                 if (!fire) continue;
                 foreach (var m in e.methods)
                     if (!_destroyed && GetBool(e.whileBool))
-                        gameObject.SendMessage(m, null, SendMessageOptions.DontRequireReceiver);
+                        gameObject.SendMessage(m, SendMessageOptions.DontRequireReceiver);
             }
         }
 
@@ -196,7 +196,7 @@ namespace UnityEngine
                 .OrderBy(c => c.transform.position.z).ToArray();
 
         private static IEnumerable<Collider2D> Colliders(int mask) =>
-            EngineHost.SceneObjects.Where(g => g.activeInHierarchy && (mask & (1 << g.layer)) != 0)
+            EngineHost.Live.Where(g => g.activeInHierarchy && (mask & (1 << g.layer)) != 0)
                 .SelectMany(g => g.GetComponents<Collider2D>()).Where(c => c.enabled);
     }
 

@@ -21,7 +21,7 @@ namespace UnityEngine
         private static readonly List<Animator> _animators = new List<Animator>();
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         private static readonly List<(Object obj, double due)> _destroyQueue = new List<(Object, double)>();
-        private static readonly Dictionary<(Type, string, bool), MethodInfo> _methods = new Dictionary<(Type, string, bool), MethodInfo>();
+        private static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         private static readonly Stopwatch _clock = Stopwatch.StartNew();
 
         private static (int index, AsyncOperation op)? _pendingLoad;
@@ -38,7 +38,10 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
 
         /// <summary>The loaded objects in the order they were made, prefabs left out.</summary>
-        public static IEnumerable<GameObject> SceneObjects => _objects.Where(o => !o._destroyed).ToList();
+        public static IEnumerable<GameObject> SceneObjects => Live.ToList();
+
+        // The same without a copy, for lookups that make no objects while they run.
+        internal static IEnumerable<GameObject> Live => _objects.Where(o => !o._destroyed);
 
         public static void RegisterScene(string name, int buildIndex, Action build) =>
             _scenes[buildIndex] = (name, build);
@@ -273,14 +276,13 @@ namespace UnityEngine
 
         /// <summary>Calls a message on a behaviour as the engine does: the method of that name on
         /// the most derived class first, private ones included. Returns whether one was found.</summary>
-        public static bool Call(MonoBehaviour mb, string name, object arg = null)
+        public static bool Call(MonoBehaviour mb, string name)
         {
-            var method = FindMethod(mb.GetType(), name, arg != null);
+            var method = FindMethod(mb.GetType(), name);
             if (method == null) return false;
             try
             {
-                var args = method.GetParameters().Length == 0 ? null : new[] { arg };
-                if (method.Invoke(mb, args) is IEnumerator routine)
+                if (method.Invoke(mb, null) is IEnumerator routine)
                     StartCoroutine(mb, routine, name);
             }
             catch (TargetInvocationException e)
@@ -290,25 +292,20 @@ namespace UnityEngine
             return true;
         }
 
-        internal static MethodInfo FindMethod(Type type, string name, bool withArg)
+        /// <summary>The parameterless method of that name, private ones included.</summary>
+        internal static MethodInfo FindMethod(Type type, string name)
         {
-            if (_methods.TryGetValue((type, name, withArg), out var found)) return found;
+            if (_methods.TryGetValue((type, name), out var found)) return found;
             const BindingFlags flags = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                var candidates = t.GetMethods(flags).Where(m => m.Name == name).ToList();
-                found = candidates.FirstOrDefault(m => m.GetParameters().Length == (withArg ? 1 : 0))
-                        ?? candidates.FirstOrDefault(m => m.GetParameters().Length == 1 && withArg == false && m.GetParameters()[0].HasDefaultValue)
-                        ?? candidates.FirstOrDefault(m => m.GetParameters().Length <= 1);
-                if (found != null) break;
-            }
-            _methods[(type, name, withArg)] = found;
+            for (var t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
+                found = t.GetMethod(name, flags, Type.EmptyTypes);
+            _methods[(type, name)] = found;
             return found;
         }
 
-        internal static IEnumerator InvokeForRoutine(MonoBehaviour mb, string name, object arg)
+        internal static IEnumerator InvokeForRoutine(MonoBehaviour mb, string name)
         {
-            var method = FindMethod(mb.GetType(), name, arg != null);
+            var method = FindMethod(mb.GetType(), name);
             if (method == null)
             {
                 Debug.LogError($"Coroutine '{name}' couldn't be started: no such method on {mb.GetType().Name}");
@@ -316,8 +313,7 @@ namespace UnityEngine
             }
             try
             {
-                var args = method.GetParameters().Length == 0 ? null : new[] { arg };
-                return method.Invoke(mb, args) as IEnumerator;
+                return method.Invoke(mb, null) as IEnumerator;
             }
             catch (TargetInvocationException e)
             {

@@ -66,7 +66,7 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type, bool includeInactive = false)
         {
-            foreach (var go in EngineHost.SceneObjects)
+            foreach (var go in EngineHost.Live)
             {
                 if (!includeInactive && !go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) return go;
@@ -159,19 +159,18 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => _components.Where(c => c is T && !c._destroyed).Cast<T>().ToArray();
 
-        public void SendMessage(string methodName, object value = null,
-            SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             var received = false;
             foreach (var c in _components.ToArray())
                 if (c is MonoBehaviour mb && !c._destroyed)
-                    received |= EngineHost.Call(mb, methodName, value);
+                    received |= EngineHost.Call(mb, methodName);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {methodName} has no receiver on {name}");
         }
 
         public static GameObject Find(string name) =>
-            EngineHost.SceneObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            EngineHost.Live.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
     }
 
     public class Component : Object
@@ -197,9 +196,8 @@ namespace UnityEngine
         public Component GetComponent(Type type) => _go.GetComponent(type);
         public T[] GetComponents<T>() => _go.GetComponents<T>();
 
-        public void SendMessage(string methodName, object value = null,
-            SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            _go.SendMessage(methodName, value, options);
+        public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
+            _go.SendMessage(methodName, options);
     }
 
     public class Behaviour : Component
@@ -228,9 +226,9 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine, null);
 
-        public Coroutine StartCoroutine(string methodName, object value = null)
+        public Coroutine StartCoroutine(string methodName)
         {
-            var routine = EngineHost.InvokeForRoutine(this, methodName, value);
+            var routine = EngineHost.InvokeForRoutine(this, methodName);
             return routine == null ? null : EngineHost.StartCoroutine(this, routine, methodName);
         }
 
