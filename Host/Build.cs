@@ -31,8 +31,6 @@ namespace Host
             return go;
         }
 
-        public static T Comp<T>(GameObject go) where T : Component => go.GetComponent<T>() ?? go.AddComponent<T>();
-
         public static Text Label(string name, Transform parent, string text = "") =>
             Ui(name, parent, typeof(UPersian.Components.RtlText)).GetComponent<UPersian.Components.RtlText>().With(t => t.text = text);
 

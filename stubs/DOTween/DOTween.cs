@@ -43,17 +43,9 @@ namespace DG.Tweening
         internal abstract void Startup();
         internal abstract void Apply(float t);
 
-        public bool IsActive() => !_killed;
-
+        /// <summary>Stops the tween where it is (the game never asks to complete it).</summary>
         public void Kill(bool complete = false)
         {
-            if (_killed) return;
-            if (complete)
-            {
-                if (!_started) Startup();
-                Apply(1);
-                Complete();
-            }
             _killed = true;
             DOTween.Remove(this);
         }

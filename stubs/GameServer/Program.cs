@@ -1,6 +1,6 @@
-// Stand-in for the game's server (not available here): command-line entry point.
+// Stand-in for the game's server (not available here): command-line entry point. It runs until
+// it is killed; the players it keeps live in memory only.
 using System;
-using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace GameServer
@@ -9,46 +9,13 @@ namespace GameServer
     {
         public static void Main(string[] args)
         {
-            int port = 5080;
-            for (int i = 0; i < args.Length; i++)
-            {
-                if (args[i] == "--port" && i + 1 < args.Length)
-                {
-                    if (!int.TryParse(args[i + 1], out port) || port < 1 || port > 65535)
-                    {
-                        Console.Error.WriteLine("Invalid port: " + args[i + 1]);
-                        Environment.Exit(2);
-                    }
-                    i++;
-                }
-            }
+            var port = 5080;
+            var at = Array.IndexOf(args, "--port");
+            if (at >= 0 && at + 1 < args.Length) port = int.Parse(args[at + 1]);
 
-            var server = new Server();
-            var done = new ManualResetEvent(false);
-            Console.CancelKeyPress += (sender, e) =>
-            {
-                e.Cancel = true;
-                done.Set();
-            };
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
-            {
-                server.Stop();
-                done.Set();
-            };
-
-            // Without this, SIGTERM ends the process at once, skipping the clean stop below.
-            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, context =>
-            {
-                context.Cancel = true;
-                done.Set();
-            }))
-            {
-                server.Start(port);
-                Console.WriteLine("GameServer listening on http://127.0.0.1:" + port + "/");
-                done.WaitOne();
-            }
-            server.Stop();
-            Console.WriteLine("GameServer stopped");
+            new Server().Start(port);
+            Console.WriteLine("GameServer listening on http://127.0.0.1:" + port + "/");
+            Thread.Sleep(Timeout.Infinite);
         }
     }
 }
