@@ -297,6 +297,7 @@ public class UnitBase : MonoBehaviour
 
             var other = targetManager.UnitOnIt == null ? null : targetManager.UnitOnIt.GetComponent<UnitBase>();
             if (other != null && other.Type == type && other.Level == level && !tutorial.LockUnitMerge &&
+                (type == GameConstants.UnitTypes.Archer || level < GameConstants.Instance.Players[(int)type].Units.Count) &&
                 (!tutorial.TutorialActive || tutorial.PermissionToMerge(targetIndex)))
             {
                 MergeInto(other, target);

@@ -50,6 +50,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TwoLevel5ShieldsHaveNoNextLevelAndStayButLevel5ArchersMerge()
+        {
+            const string Fives = "[{\"Type\":1,\"Level\":5,\"TileIndex\":7},{\"Type\":1,\"Level\":5,\"TileIndex\":8},{\"Type\":0,\"Level\":5,\"TileIndex\":0},{\"Type\":0,\"Level\":5,\"TileIndex\":1}]";
+            var play = Play.Start(Play.PastTutorial(units: Fives));
+            play.Do("drag Tile7 Tile8", "wait 0.5", "drag Tile0 Tile1", "wait 0.5");
+            Assert.Equal(("Shield 5", "Shield 5", "empty", "Archer 6"), (play.Unit(7), play.Unit(8), play.Unit(0), play.Unit(1)));
+            Assert.DoesNotContain("Exception", play.Output.ToString());
+
+            play = Play.Start(play.Folder);
+            Assert.Equal(("Shield 5", "Shield 5", "Archer 6"), (play.Unit(7), play.Unit(8), play.Unit(1)));
+        }
+
+        [Fact]
         public void AUnitDroppedInThePitIsRemoved()
         {
             var play = Play.Start(Play.PastTutorial(units: Archers));
