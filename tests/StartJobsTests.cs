@@ -195,6 +195,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATapsellAdIgnoresTapsUntilThePowerUpAndTheCooldownAreOver()
+        {
+            var play = Play.Start(Play.PastTutorial());
+            var watched = MissionManager.Instance.Missions.Find(m => m.MissionType == MissionManager.MissionType.Watch10Ad);
+            UnityEngine.Random.InitState(0); // the first Range(0, 100) is 72: Tapsell plays the ad
+            play.Do("tap ShowAd", "wait 0.5", "tap ShowAd", "wait 0.5");
+            Assert.Equal((AdManager.Status.Active, 1), (AdManager.Instance.Stat, watched.Count));
+
+            Time.timeScale = 25;
+            Assert.True(play.Until(() => AdManager.Instance.Stat == AdManager.Status.UnAvailable, 125));
+            play.Do("tap ShowAd");
+            Assert.Equal(1, watched.Count);
+            Assert.True(play.Until(() => AdManager.Instance.Stat == AdManager.Status.Available, 185));
+            Time.timeScale = 1;
+            play.Do("tap ShowAd", "wait 0.5");
+            Assert.Equal(2, watched.Count);
+        }
+
+        [Fact]
         public void Get3GemPaysThreeGems()
         {
             var folder = Play.PastTutorial(gems: 10);

@@ -1,5 +1,5 @@
 // Stand-in for the Tapsell ads SDK (not available here): an ad is always ready and every shown ad
-// plays to its end at once; nothing is downloaded or displayed.
+// plays to its end within a frame; nothing is downloaded or displayed.
 using System;
 
 namespace TapsellSDK
@@ -84,13 +84,14 @@ namespace TapsellSDK
         }
 
         /// <summary>
-        /// Plays the ad to its end: writes one line and tells the reward listener (the one set
-        /// last) that the view was completed.
+        /// Plays the ad to its end: writes one line and, on the next frame (after ShowAd has
+        /// returned, as from the ad's own screen), tells the reward listener (the one set last)
+        /// that the view was completed.
         /// </summary>
         public static void ShowAd(TapsellAd ad, TapsellShowOptions showOptions)
         {
             Console.WriteLine("[Tapsell] ShowAd " + ad.adId + " (zone " + ad.zoneId + "): played to the end");
-            _rewardListener?.Invoke(new TapsellAdFinishedResult { completed = true });
+            UnityEngine.EngineHost.NextFrame(() => _rewardListener?.Invoke(new TapsellAdFinishedResult { completed = true }));
         }
 
         public static void SetRewardListener(Action<TapsellAdFinishedResult> listener)

@@ -21,6 +21,7 @@ namespace UnityEngine
         private static readonly List<Animator> _animators = new List<Animator>();
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         private static readonly List<(Object obj, double due)> _destroyQueue = new List<(Object, double)>();
+        private static readonly List<Action> _nextFrame = new List<Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         private static readonly Stopwatch _clock = Stopwatch.StartNew();
 
@@ -57,6 +58,7 @@ namespace UnityEngine
             _animators.Clear();
             _coroutines.Clear();
             _destroyQueue.Clear();
+            _nextFrame.Clear();
             _pendingLoad = null;
             _building = false;
             activeSceneIndex = -1;
@@ -102,6 +104,10 @@ namespace UnityEngine
 
         internal static string SceneName(int index) => _scenes.TryGetValue(index, out var s) ? s.name : "";
 
+        /// <summary>Calls the action at the start of the next frame, as an SDK reports back from its
+        /// own screen.</summary>
+        internal static void NextFrame(Action action) => _nextFrame.Add(action);
+
         /// <summary>Runs one frame.</summary>
         public static void Frame()
         {
@@ -109,6 +115,9 @@ namespace UnityEngine
             frameCount++;
             Time.Advance();
             if (_pendingLoad != null) DoLoad();
+            var calls = _nextFrame.ToList();
+            _nextFrame.Clear();
+            calls.ForEach(call => call());
 
             RunStarts();
             if (Time.timeScale > 0)

@@ -234,7 +234,9 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static readonly System.Random _random = new System.Random();
+        private static System.Random _random = new System.Random();
+
+        public static void InitState(int seed) => _random = new System.Random(seed);
 
         // The upper bound is excluded, as the engine's int Range does.
         public static int Range(int min, int max) => max <= min ? min : _random.Next(min, max);
