@@ -424,6 +424,18 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
     }
     public void SwitchMusic()
     {
+        // The slider calls AdjustMusicVolume, which sets the music's AudioSource and saves the value.
+        var slider = InGameGuiManager.Instance.MusicSlider.GetComponent<Slider>();
+        if (slider.value <= 0.0001f)
+        {
+            InGameGuiManager.Instance.MusicSwitchButton.GetComponent<Image>().color = Color.white;
+            slider.value = 1f;
+        }
+        else
+        {
+            InGameGuiManager.Instance.MusicSwitchButton.GetComponent<Image>().color = Color.black;
+            slider.value = 0.0001f;
+        }
     }
     /// <summary>
     /// Muting sets the volume to 0.0001 instead of 0, and unmuting always resets it to 1, so a
@@ -446,8 +458,8 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
         {
             InGameGuiManager.Instance.SfxSwitchButton.GetComponent<Image>().color = Color.black;
             PlayerPrefs.SetInt("sfx", 0);
-            SFXManager.Instance.Mute = true;
             SFXManager.Instance.SetVolume(0.0001f);
+            SFXManager.Instance.Mute = true;
             InGameGuiManager.Instance.SfxSlider.GetComponent<Slider>().value = 0.0001f;
             PlayerPrefs.SetFloat("sfxVolume", 0.0001f);
         }

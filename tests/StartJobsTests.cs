@@ -142,6 +142,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheMusicSwitchTurnsTheMusicOffAndOnAndTheOffIsKept()
+        {
+            var play = Play.Start(Play.PastTutorial());
+            var slider = InGameGuiManager.Instance.MusicSlider.GetComponent<Slider>();
+            play.Do("tap OpenSettings", "tap SwitchMusic");
+            Assert.Equal((0.0001f, 0.0001f), (slider.value, GameObject.Find("BGMusic").GetComponent<AudioSource>().volume));
+
+            play = Play.Start(play.Folder);
+            slider = InGameGuiManager.Instance.MusicSlider.GetComponent<Slider>();
+            Assert.Equal((0.0001f, 0.0001f), (slider.value, GameObject.Find("BGMusic").GetComponent<AudioSource>().volume));
+            play.Do("tap OpenSettings", "tap SwitchMusic");
+            Assert.Equal((1f, 1f), (slider.value, DataManager.Instance.MusicValue));
+        }
+
+        [Fact]
+        public void TheEffectsSwitchMutesTheMixerAtOnceAndTurnsItOnAgain()
+        {
+            var play = Play.Start(Play.PastTutorial());
+            var mixer = (UnityEngine.Audio.AudioMixer)typeof(SFXManager).GetField("audioMixer",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(SFXManager.Instance);
+            play.Do("tap OpenSettings", "tap SwitchSfx");
+            Assert.True(mixer.GetFloat("SFXVol", out var muted));
+            Assert.Equal(-80f, muted, 3);
+            play.Do("tap SwitchSfx");
+            Assert.True(mixer.GetFloat("SFXVol", out var on));
+            Assert.Equal(0f, on, 3);
+        }
+
+        [Fact]
         public void TheBackKeyClosesThePanelThenAsksToExit()
         {
             var play = Play.Start(Play.PastTutorial());

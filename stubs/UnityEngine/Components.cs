@@ -220,6 +220,8 @@ namespace UnityEngine.Audio
             return true;
         }
 
+        public bool GetFloat(string name, out float value) => _values.TryGetValue(name, out value);
+
     }
 }
 
