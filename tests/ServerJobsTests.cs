@@ -21,12 +21,17 @@ namespace Game.Tests
 
         public ServerJobsTests()
         {
+            _url = Started(_server);
+        }
+
+        private static string Started(GameServer.Server server)
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            _server.Start(port);
-            _url = $"http://127.0.0.1:{port}/api/info/";
+            server.Start(port);
+            return $"http://127.0.0.1:{port}/api/info/";
         }
 
         public void Dispose() => _server.Stop();
@@ -72,6 +77,28 @@ namespace Game.Tests
             Me.Score = 2;
             play = Start(play.Folder);
             Assert.True(play.Until(() => Me.Score == 9, 5));
+        }
+
+        [Fact]
+        public void APlayerRegisteredByOneServerRunIsLoggedInByTheNext()
+        {
+            var file = Play.NewFolder() + ".json";
+            var first = new GameServer.Server(null, file);
+            var play = Play.Start(Play.PastTutorial(), Started(first));
+            Assert.True(play.Until(() => first.Players.Count == 1, 5));
+            first.Stop();
+
+            var next = new GameServer.Server(null, file);
+            var url = Started(next);
+            try
+            {
+                Assert.Contains("updating server", Captured(() => Play.Start(play.Folder, url)));
+                Assert.Equal(first.Players.Values.Single().Name, next.Players.Values.Single().Name);
+            }
+            finally
+            {
+                next.Stop();
+            }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
-// Stand-in for the game's server (not available here): one player, kept in memory only.
+// Stand-in for the game's server (not available here): one player, kept in memory and, when the
+// server has a players file, in that file.
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 

@@ -1,4 +1,5 @@
-// Stand-in for the game's server (not available here): answers the client's /api/info/ requests from memory.
+// Stand-in for the game's server (not available here): answers the client's /api/info/ requests from memory,
+// and keeps its players and used purchase tokens in a JSON file when it is given one.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,14 +21,26 @@ namespace GameServer
         private readonly HashSet<string> _usedTokens = new HashSet<string>();
         private readonly Dictionary<string, GiftCode> _giftCodes;
         private readonly string _shopJson;
+        private readonly string _playersFile;
         private HttpListener _listener;
         private Thread _acceptThread;
 
-        public Server(string dataDir = null)
+        /// <param name="playersFile">Where the players are kept between runs; without it, in memory only.</param>
+        public Server(string dataDir = null, string playersFile = null)
         {
             string dir = string.IsNullOrEmpty(dataDir) ? AppContext.BaseDirectory : dataDir;
             _giftCodes = LoadGiftCodes(Path.Combine(dir, "giftcodes.json"));
             _shopJson = LoadShop(Path.Combine(dir, "shop.json"));
+            _playersFile = playersFile;
+            if (_playersFile != null && File.Exists(_playersFile))
+            {
+                var saved = JsonConvert.DeserializeObject<Saved>(File.ReadAllText(_playersFile));
+                foreach (Player player in saved.Players)
+                {
+                    _players[player.DeviceId] = player;
+                }
+                _usedTokens.UnionWith(saved.UsedTokens);
+            }
         }
 
         public IReadOnlyDictionary<string, Player> Players
@@ -237,6 +250,7 @@ namespace GameServer
                     };
                     _players.Add(deviceId, player);
                 }
+                Save();
             }
             return (200, null);
         }
@@ -269,6 +283,7 @@ namespace GameServer
                 {
                     player.Score = amount;
                 }
+                Save();
             }
             return (200, null);
         }
@@ -297,6 +312,7 @@ namespace GameServer
                     return (404, null);
                 }
                 store(player, list);
+                Save();
             }
             return (200, null);
         }
@@ -316,6 +332,7 @@ namespace GameServer
                     return (404, null);
                 }
                 player.Name = name;
+                Save();
             }
             return (200, null);
         }
@@ -342,6 +359,7 @@ namespace GameServer
                 {
                     return (201, null);
                 }
+                Save();
 
                 var reply = new JObject
                 {
@@ -375,7 +393,12 @@ namespace GameServer
 
             lock (_lock)
             {
-                return _usedTokens.Add(token) ? (200, null) : (403, null);
+                if (!_usedTokens.Add(token))
+                {
+                    return (403, null);
+                }
+                Save();
+                return (200, null);
             }
         }
 
@@ -402,6 +425,16 @@ namespace GameServer
                 int first = Math.Max(0, index - 2);
                 int last = Math.Min(ranked.Count - 1, index + 2);
                 return (200, Entries(ranked, first, last - first + 1, deviceId));
+            }
+        }
+
+        // Called under _lock after each change.
+        private void Save()
+        {
+            if (_playersFile != null)
+            {
+                var saved = new Saved { Players = _players.Values.ToList(), UsedTokens = _usedTokens };
+                File.WriteAllText(_playersFile, JsonConvert.SerializeObject(saved, Formatting.Indented));
             }
         }
 
@@ -549,6 +582,12 @@ namespace GameServer
             public string Code;
             public int Currency;
             public int Amount;
+        }
+
+        private class Saved
+        {
+            public List<Player> Players;
+            public HashSet<string> UsedTokens;
         }
 
         private class BadRequestException : Exception
