@@ -63,9 +63,10 @@ namespace Host
                     yield return true;
                     break;
                 case "hold":
-                    var held = Named(parts.ElementAtOrDefault(1), 1);
+                    var counted = parts.Length > 3;
+                    var held = Named(parts.ElementAtOrDefault(1), counted && int.TryParse(parts[2], out n) ? n : 1);
                     if (held == null) break;
-                    foreach (var step in Hold(held, Seconds(parts.ElementAtOrDefault(2)))) yield return step;
+                    foreach (var step in Hold(held, Seconds(parts.ElementAtOrDefault(counted ? 3 : 2)))) yield return step;
                     break;
                 case "drag":
                     foreach (var step in Drag(parts.ElementAtOrDefault(1), parts.ElementAtOrDefault(2))) yield return step;

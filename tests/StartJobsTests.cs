@@ -55,22 +55,22 @@ namespace Game.Tests
 
             play.Do("tap Buy");
             Assert.Equal((35, "Archer 1"), (DataManager.Instance.Coin, play.Unit(0)));
-            play.Do("hold Buy 2.2");
-            Assert.Equal(1, play.Count("noMoneyText"));
-            Assert.Single(GameManager.Instance.Players);
-
-            DataManager.Instance.Coin = 500;
-            play.Do("hold Buy 2.2");
-            Assert.Equal(10, GameManager.Instance.Players.Count);
-            Assert.Equal(500 - 90, DataManager.Instance.Coin);
-            play.Do("tap Buy");
-            Assert.Equal(1, play.Count("noSpaceText"));
-
             play.Do("tap Buy 3");
             Assert.Equal(1, play.Count("buyPreviousCardsText"));
             play.Do("tap Buy 2", "tap PurchasePanelDone", "wait 1.2");
             Assert.False(BuyButtonsManager.Instance.Buttons[1].Locked);
             Assert.Equal(10, DataManager.Instance.Gem);
+
+            play.Do("hold Buy 2 2.2");
+            Assert.Equal(1, play.Count("noMoneyText"));
+            Assert.Single(GameManager.Instance.Players);
+
+            DataManager.Instance.Coin = 500;
+            play.Do("hold Buy 2 2.2");
+            Assert.Equal((10, "Archer 2"), (GameManager.Instance.Players.Count, play.Unit(9)));
+            Assert.Equal(500 - 9 * 40, DataManager.Instance.Coin);
+            play.Do("tap Buy");
+            Assert.Equal(1, play.Count("noSpaceText"));
 
             play.Do("tap Switch", "wait 1.5");
             Assert.Equal(BuyButtonsSwitchManager.SwitchStates.Shields, BuyButtonsSwitchManager.Instance.CurrentState);
