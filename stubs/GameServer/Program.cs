@@ -9,12 +9,14 @@ namespace GameServer
     {
         public static void Main(string[] args)
         {
-            var port = 5080;
-            var at = Array.IndexOf(args, "--port");
-            if (at >= 0 && at + 1 < args.Length) port = int.Parse(args[at + 1]);
-            var players = Array.IndexOf(args, "--players");
+            string Option(string name)
+            {
+                var at = Array.IndexOf(args, name);
+                return at >= 0 && at + 1 < args.Length ? args[at + 1] : null;
+            }
+            var port = int.Parse(Option("--port") ?? "5080");
 
-            new Server(null, players >= 0 && players + 1 < args.Length ? args[players + 1] : null).Start(port);
+            new Server(null, Option("--players")).Start(port);
             Console.WriteLine("GameServer listening on http://127.0.0.1:" + port + "/");
             Thread.Sleep(Timeout.Infinite);
         }

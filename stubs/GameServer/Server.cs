@@ -129,6 +129,15 @@ namespace GameServer
                 (status, body) = (500, null);
             }
 
+            // Each POST answered 200 changed what the server keeps.
+            if (method == "POST" && status == 200)
+            {
+                lock (_lock)
+                {
+                    Save();
+                }
+            }
+
             try
             {
                 HttpListenerResponse response = context.Response;
@@ -250,7 +259,6 @@ namespace GameServer
                     };
                     _players.Add(deviceId, player);
                 }
-                Save();
             }
             return (200, null);
         }
@@ -283,7 +291,6 @@ namespace GameServer
                 {
                     player.Score = amount;
                 }
-                Save();
             }
             return (200, null);
         }
@@ -312,7 +319,6 @@ namespace GameServer
                     return (404, null);
                 }
                 store(player, list);
-                Save();
             }
             return (200, null);
         }
@@ -332,7 +338,6 @@ namespace GameServer
                     return (404, null);
                 }
                 player.Name = name;
-                Save();
             }
             return (200, null);
         }
@@ -359,7 +364,6 @@ namespace GameServer
                 {
                     return (201, null);
                 }
-                Save();
 
                 var reply = new JObject
                 {
@@ -393,12 +397,7 @@ namespace GameServer
 
             lock (_lock)
             {
-                if (!_usedTokens.Add(token))
-                {
-                    return (403, null);
-                }
-                Save();
-                return (200, null);
+                return _usedTokens.Add(token) ? (200, null) : (403, null);
             }
         }
 
@@ -428,7 +427,7 @@ namespace GameServer
             }
         }
 
-        // Called under _lock after each change.
+        // Called under _lock.
         private void Save()
         {
             if (_playersFile != null)
