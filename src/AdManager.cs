@@ -85,7 +85,9 @@ public class AdManager : MonoBehaviour
         Tapsell.RequestAd("YOUR_TAPSELL_ZONE_ID", false,
             (result) =>
             {
-                _status = Status.Available;
+                // An ad that arrives while the power-up or cooldown timer runs leaves the status to
+                // AdAvailable at the timer's end.
+                if (_status != Status.Active && _status != Status.UnAvailable) _status = Status.Available;
                 _noNetwork = false;
                 _useIronSrc = false;
                 _ad = result;
@@ -118,7 +120,8 @@ public class AdManager : MonoBehaviour
     {
         if (!_noNetwork)
         {
-            if (_useIronSrc)
+            // Until the first Tapsell ad has arrived there is none to show, so ironSource shows one.
+            if (_useIronSrc || _ad == null)
             {
                 IronSource.Agent.showRewardedVideo();
             }

@@ -1,5 +1,5 @@
-// Stand-in for the Tapsell ads SDK (not available here): an ad is always ready and every shown ad
-// plays to its end within a frame; nothing is downloaded or displayed.
+// Stand-in for the Tapsell ads SDK (not available here): a requested ad arrives on the next frame and
+// every shown ad plays to its end; nothing is downloaded or displayed.
 using System;
 
 namespace TapsellSDK
@@ -54,8 +54,9 @@ namespace TapsellSDK
         }
 
         /// <summary>
-        /// Answers synchronously: onNoNetwork or onNoAdAvailable under the test hooks, otherwise
-        /// onAdAvailable with a new ad. The ad never expires, so onExpiring is never called.
+        /// Answers on the next frame, as from the network: onNoNetwork or onNoAdAvailable under the
+        /// test hooks, otherwise onAdAvailable with a new ad. The ad never expires, so onExpiring is
+        /// never called.
         /// </summary>
         public static void RequestAd(string zoneId, bool cached,
             Action<TapsellAd> onAdAvailable,
@@ -64,23 +65,26 @@ namespace TapsellSDK
             Action<string> onNoNetwork,
             Action<TapsellAd> onExpiring)
         {
-            if (NoNetwork)
+            UnityEngine.EngineHost.NextFrame(() =>
             {
-                Console.WriteLine("[Tapsell] RequestAd " + zoneId + ": no network");
-                onNoNetwork?.Invoke(zoneId);
-                return;
-            }
+                if (NoNetwork)
+                {
+                    Console.WriteLine("[Tapsell] RequestAd " + zoneId + ": no network");
+                    onNoNetwork?.Invoke(zoneId);
+                    return;
+                }
 
-            if (NoAd)
-            {
-                Console.WriteLine("[Tapsell] RequestAd " + zoneId + ": no ad available");
-                onNoAdAvailable?.Invoke(zoneId);
-                return;
-            }
+                if (NoAd)
+                {
+                    Console.WriteLine("[Tapsell] RequestAd " + zoneId + ": no ad available");
+                    onNoAdAvailable?.Invoke(zoneId);
+                    return;
+                }
 
-            var ad = new TapsellAd(zoneId);
-            Console.WriteLine("[Tapsell] RequestAd " + zoneId + ": ad available (" + ad.adId + ")");
-            onAdAvailable?.Invoke(ad);
+                var ad = new TapsellAd(zoneId);
+                Console.WriteLine("[Tapsell] RequestAd " + zoneId + ": ad available (" + ad.adId + ")");
+                onAdAvailable?.Invoke(ad);
+            });
         }
 
         /// <summary>
