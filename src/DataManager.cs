@@ -488,6 +488,9 @@ public class DataManager : MonoBehaviour
 
                         //Client Updated
 
+                        // A reply that comes after WaitTime has started the game no longer replaces
+                        // the game in play.
+                        if (_dataLoadDone) return;
                         print("updating client");
                         _userName = newUser.Name;
                         Coin = newUser.Coin;
@@ -500,7 +503,7 @@ public class DataManager : MonoBehaviour
                         if (_tutorialStage == 0 && Stage > 3) _tutorialStage = -1;
                         else if (_tutorialStage <= 4 && _stage <= 3)
                         {
-                            _stage = 1;
+                            Stage = 1;
                             Units = new List<UnitInfoHolder>();
                             UserItems = new List<UserItem>();
                         }
@@ -581,46 +584,36 @@ public class DataManager : MonoBehaviour
                                 break;
 
                             ServerManager.Instance.SetCurrency(0, _coin,
-                                () => { print("Coin amount updated successfully!\nNew coin amount is : " + _coin); }
+                                () => { print("Coin amount updated successfully!\nNew coin amount is : " + _coin); _updateList["coin"] = false; }
                             );
-
-                            _updateList["coin"] = false;
                             break;
                         case "gem":
                             if (!_updateList["gem"])
                                 break;
 
                             ServerManager.Instance.SetCurrency(1, _gem,
-                                () => { print("Gem amount updated successfully!\nNew gem amount is : " + _gem); });
-
-                            _updateList["gem"] = false;
+                                () => { print("Gem amount updated successfully!\nNew gem amount is : " + _gem); _updateList["gem"] = false; });
                             break;
                         case "stage":
                             if (!_updateList["stage"])
                                 break;
 
                             ServerManager.Instance.SetCurrency(2, _stage,
-                                () => { print("Stage updated successfully!\nNew Stage is : " + _stage); });
-
-                            _updateList["stage"] = false;
+                                () => { print("Stage updated successfully!\nNew Stage is : " + _stage); _updateList["stage"] = false; });
                             break;
                         case "units":
                             if (!_updateList["units"])
                                 break;
 
                             ServerManager.Instance.SetDeck(_units,
-                                () => { print("Units updated successfully!"); });
-
-                            _updateList["units"] = false;
+                                () => { print("Units updated successfully!"); _updateList["units"] = false; });
                             break;
                         case "items":
                             if (!_updateList["items"])
                                 break;
 
                             ServerManager.Instance.SetItem(_userItems,
-                                () => { print("Items updated successfully!"); });
-
-                            _updateList["items"] = false;
+                                () => { print("Items updated successfully!"); _updateList["items"] = false; });
                             break;
                     }
 

@@ -30,14 +30,16 @@ namespace Game.Tests
 
         public static string NewFolder() => Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
-        /// <summary>Starts the game and runs it until the game scene is up and the wait screen gone.</summary>
+        /// <summary>Starts the game and runs it until the game scene is up and the wait screen gone,
+        /// at this time scale from the start.</summary>
         public static Play Start(string folder = null, string server = Offline,
-            PurchaseManager.PurchaseMarket market = PurchaseManager.PurchaseMarket.CafeBazaar)
+            PurchaseManager.PurchaseMarket market = PurchaseManager.PurchaseMarket.CafeBazaar, float timeScale = 1)
         {
             Scenes.ServerUrl = server;
             Scenes.Market = market;
             var play = new Play(folder ?? NewFolder());
             play.Session.Start();
+            Time.timeScale = timeScale;
             for (var i = 0; i < 1500 && !play.Loaded; i++) play.Session.Frame();
             Assert.True(play.Loaded, "the game scene did not load");
             play.Wait(0.1f);

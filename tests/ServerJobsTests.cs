@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using BazaarPlugin;
 using Myket;
 using UI;
@@ -24,12 +26,18 @@ namespace Game.Tests
             _url = Started(_server);
         }
 
-        private static string Started(GameServer.Server server)
+        private static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
+
+        private static string Started(GameServer.Server server)
+        {
+            var port = FreePort();
             server.Start(port);
             return $"http://127.0.0.1:{port}/api/info/";
         }
@@ -58,7 +66,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ANewPlayerIsRegisteredAndALaterStartTakesTheServersGameWhenItIsAhead()
+        public void ANewPlayerIsRegisteredAndALaterStartTakesTheServersGameWhenItIsAheadAndAnswersInTime()
         {
             var play = Start(Play.PastTutorial(coins: 70, gems: 30));
             Assert.True(play.Until(() => _server.Players.Count == 1, 5));
@@ -77,6 +85,34 @@ namespace Game.Tests
             Me.Score = 2;
             play = Start(play.Folder);
             Assert.True(play.Until(() => Me.Score == 9, 5));
+
+            // A login that answers only after the 10 s wait has started the game changes nothing.
+            var late = new HttpListener();
+            late.Prefixes.Add($"http://127.0.0.1:{FreePort()}/");
+            late.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = late.GetContext();
+                        var login = context.Request.Url.AbsolutePath.EndsWith("/Login");
+                        if (login) Thread.Sleep(3000);
+                        context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(login ? "{\"Coin\":5,\"Score\":20,\"UnitInfos\":[],\"UserItems\":[]}" : ""));
+                        context.Response.Close();
+                    }
+                }
+                catch (HttpListenerException)
+                {
+                    // Close ends GetContext.
+                }
+            }) { IsBackground = true }.Start();
+            play = Play.Start(play.Folder, late.Prefixes.Single() + "api/info/", timeScale: 10);
+            Time.timeScale = 1;
+            play.Wait(4);
+            late.Close();
+            Assert.Equal((999, 9), (DataManager.Instance.Coin, DataManager.Instance.Stage));
         }
 
         [Fact]
