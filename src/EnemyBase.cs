@@ -206,17 +206,16 @@ public class EnemyBase : MonoBehaviour
     }
 
     /// <summary>
-    /// Subtracts damage without the Health cap and plays blood on every hit; death runs at most
-    /// once per crossing because the check is on this call's result.
+    /// Subtracts damage without the Health cap and plays blood on every hit; death runs once.
     /// </summary>
     public void Hit(float damage)
     {
         _health -= damage;
         Instantiate(GameConstants.Instance.EnemyBloodParticle).transform.position =
             transform.position + Vector3.up + Vector3.left * 0.3f;
-        // Later hits after death still reduce health and go below zero, so Died and the sound can
-        // fire again for each one.
-        if (_health <= 0)
+        // Later hits after death still reduce health and go below zero, but Died and the sound
+        // fire only for the first.
+        if (_health <= 0 && !_dead)
         {
             _dead = true;
             SFXManager.Instance.EnemyDie();

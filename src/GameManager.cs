@@ -629,7 +629,7 @@ public class GameManager : MonoBehaviour
         enemyInfos = new List<int>();
         var stage = DataManager.Instance.Stage;
         long enemies = 0;
-        if (stage < GameConstants.Instance.EnemyLevelsList.Count)
+        if (stage <= GameConstants.Instance.EnemyLevelsList.Count)
         {
             // The list is indexed by stage - 1, so stage 1 reads the first entry.
             enemies = GameConstants.Instance.EnemyLevelsList[stage - 1];
@@ -637,8 +637,8 @@ public class GameManager : MonoBehaviour
         else
         {
             // Past the end of the list, each further stage adds 511 to the last entry. With a list
-            // of 10 entries, stage 12 gets last + 3 * 511.
-            enemies = (GameConstants.Instance.EnemyLevelsList[GameConstants.Instance.EnemyLevelsList.Count - 1] + (stage - GameConstants.Instance.EnemyLevelsList.Count + 1) * 511);
+            // of 10 entries, stage 12 gets last + 2 * 511.
+            enemies = (GameConstants.Instance.EnemyLevelsList[GameConstants.Instance.EnemyLevelsList.Count - 1] + (stage - GameConstants.Instance.EnemyLevelsList.Count) * 511);
         }
 
 

@@ -52,7 +52,7 @@ public class GiftCodeManager : MonoBehaviour
     {
         var remaining = amount;
         // Coins are split into drops of about a tenth of the amount each, at least 1. With 25,
-        // each drop is worth 2 and 13 drops are spawned.
+        // 13 drops are spawned: 12 worth 2 and the last worth what is left, 1.
         var value = Mathf.Max(1, amount / 10);
         switch (currency)
         {
@@ -63,7 +63,7 @@ public class GiftCodeManager : MonoBehaviour
                     var obj = Instantiate(GameConstants.Instance.UiCoin,
                         startPos + Vector3.right * Random.Range(-0.6f, 0.6f) +
                         Vector3.up * Random.Range(-0.6f, 0.6f), Quaternion.identity);
-                    obj.GetComponent<UICurrency>().value = value;
+                    obj.GetComponent<UICurrency>().value = remaining < 0 ? value + remaining : value;
                     StartCoroutine(HandleCurrency(obj, currency));
                     yield return new WaitForSeconds(0.1f);
                 }

@@ -164,6 +164,8 @@ public class BuyButtonCard : MonoBehaviour
 
     public void Lock()
     {
+        // An unlock fade still running would turn the locked card white again.
+        image.DOKill();
         LockSprite();
         coin.SetActive(false);
         lockObj.SetActive(true);

@@ -117,6 +117,14 @@ namespace DG.Tweening
             if (_updater != null) _updater.tweens.Remove(tween);
         }
 
+        internal static int KillAll(UnityEngine.Object target)
+        {
+            if (_updater == null) return 0;
+            var killed = _updater.tweens.FindAll(t => ReferenceEquals(t.target, target));
+            killed.ForEach(t => t.Kill());
+            return killed.Count;
+        }
+
         internal class Updater : MonoBehaviour
         {
             internal readonly List<Tween> tweens = new List<Tween>();
@@ -234,6 +242,9 @@ namespace DG.Tweening
 
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this Graphic target, Color endValue, float duration) =>
             Lerp<Color, ColorOptions>(target, duration, () => target.color, Color.LerpUnclamped, endValue, c => target.color = c);
+
+        /// <summary>Stops every tween on this target where it is.</summary>
+        public static int DOKill(this Component target, bool complete = false) => DOTween.KillAll(target);
 
         /// <summary>Types the text in, a share of its characters at a time.</summary>
         public static TweenerCore<string, string, StringOptions> DOText(this Text target, string endValue, float duration, bool richTextEnabled = true) =>
