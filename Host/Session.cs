@@ -199,7 +199,7 @@ namespace Host
                 ("Settings", gui.SettingsPanel), ("Shop", gui.ShopPanel), ("Confirm go to shop", gui.ConfirmGoToShopPanel),
                 ("Credits", gui.CreditsPanel), ("Leaderboard", gui.LeaderBoardPanel), ("Exit confirm", gui.ExitConfirmPanel),
                 ("Edit name", gui.EditNamePanel), ("Missions", gui.MissionsPanel), ("Purchase", gui.PurchaseButtonPanel),
-                ("Wait screen", MonoBehaviourSingleton<WaitScreen>.Instance?.gameObject)
+                ("Wait screen", WaitScreen.Instance?.gameObject)
             };
             var open = panels.Where(p => p.go != null && p.go.activeInHierarchy).Select(p => p.name).ToList();
             if (open.Count > 0) s.AppendLine("Open: " + string.Join(", ", open));
@@ -233,7 +233,7 @@ namespace Host
             var proceed = GameObject.Find("ProceedButton");
             if (proceed != null) s.AppendLine($"  proceed: \"{proceed.transform.Find("ProceedText").GetComponent<Text>().text}\"");
 
-            var ad = MonoBehaviourSingleton<AdButtonManager>.Instance;
+            var ad = AdButtonManager.Instance;
             if (ad != null) s.AppendLine($"Ad: \"{ad.AdStatus.text}\"" + (ad.AdTimer.text != "" ? $" {ad.AdTimer.text}" : "") +
                                          (PowerUpManager.Instance.IsActive ? $" ({PowerUpManager.Instance.ActivePowerUp} active)" : ""));
 

@@ -55,7 +55,7 @@ public class AdManager : MonoBehaviour
             {
                 PowerUpManager.Instance.ActivatePowerUp();
                 _status = Status.Active;
-                MonoBehaviourSingleton<AdButtonManager>.Instance.UnAvailable();
+                AdButtonManager.Instance.UnAvailable();
                 // Started by name, so renaming AdTimeManager breaks this without a compile error.
                 StartCoroutine("AdTimeManager");
                 MissionManager.Instance.WatchedAd();
@@ -180,7 +180,7 @@ public class AdManager : MonoBehaviour
                 var m = (120 - t)/60; 
                 var s = (120 - t)%60;
                 
-                MonoBehaviourSingleton<AdButtonManager>.Instance.AdTimer.text = s < 10 ? $"{m}:0{s}" : $"{m}:{s}";
+                AdButtonManager.Instance.AdTimer.text = s < 10 ? $"{m}:0{s}" : $"{m}:{s}";
                 yield return new WaitForSeconds(1f);
             }
         }
@@ -219,40 +219,40 @@ public class AdManager : MonoBehaviour
     {
         PowerUpManager.Instance.ChoosePowerUp();
         _status = Status.Available;
-        MonoBehaviourSingleton<AdButtonManager>.Instance.Available();
+        AdButtonManager.Instance.Available();
         switch (PowerUpManager.Instance.ActivePowerUp)
         {
             case PowerUpManager.PowerUpType.Get3Gem:
-                MonoBehaviourSingleton<AdButtonManager>.Instance.AdStatus.text = UPersianUtils.RtlFix("3 الماس");
+                AdButtonManager.Instance.AdStatus.text = UPersianUtils.RtlFix("3 الماس");
                 break;
             case PowerUpManager.PowerUpType.StrongPlayers:
-                MonoBehaviourSingleton<AdButtonManager>.Instance.AdStatus.text = UPersianUtils.RtlFix("قدرت بیشتر");
+                AdButtonManager.Instance.AdStatus.text = UPersianUtils.RtlFix("قدرت بیشتر");
                 break;
             case PowerUpManager.PowerUpType.WeakEnemies:
-                MonoBehaviourSingleton<AdButtonManager>.Instance.AdStatus.text = UPersianUtils.RtlFix("دشمن ضعیف");
+                AdButtonManager.Instance.AdStatus.text = UPersianUtils.RtlFix("دشمن ضعیف");
                 break;
             case PowerUpManager.PowerUpType.DoubleCoinDrop:
-                MonoBehaviourSingleton<AdButtonManager>.Instance.AdStatus.text = UPersianUtils.RtlFix("سکه 2 برابر");
+                AdButtonManager.Instance.AdStatus.text = UPersianUtils.RtlFix("سکه 2 برابر");
                 break;
             case PowerUpManager.PowerUpType.HalfPriceUnits:
-                MonoBehaviourSingleton<AdButtonManager>.Instance.AdStatus.text = UPersianUtils.RtlFix("نصف قیمت");
+                AdButtonManager.Instance.AdStatus.text = UPersianUtils.RtlFix("نصف قیمت");
                 break;
             case PowerUpManager.PowerUpType.HalfEnemyHp:
-                MonoBehaviourSingleton<AdButtonManager>.Instance.AdStatus.text = UPersianUtils.RtlFix("دشمن مردنی");
+                AdButtonManager.Instance.AdStatus.text = UPersianUtils.RtlFix("دشمن مردنی");
                 break;
             case PowerUpManager.PowerUpType.DoublePlayerHp:
-                MonoBehaviourSingleton<AdButtonManager>.Instance.AdStatus.text = UPersianUtils.RtlFix("جون بیشتر");
+                AdButtonManager.Instance.AdStatus.text = UPersianUtils.RtlFix("جون بیشتر");
                 break;
         }
         // HideTimer also clears the countdown text.
-        MonoBehaviourSingleton<AdButtonManager>.Instance.HideTimer();
+        AdButtonManager.Instance.HideTimer();
     }
 
     private void AdUnAvailable()
     {
         _status = Status.UnAvailable;
-        MonoBehaviourSingleton<AdButtonManager>.Instance.UnAvailable();
-        MonoBehaviourSingleton<AdButtonManager>.Instance.AdStatus.text = UPersianUtils.RtlFix("ناموجود");
+        AdButtonManager.Instance.UnAvailable();
+        AdButtonManager.Instance.AdStatus.text = UPersianUtils.RtlFix("ناموجود");
     }
 
     public void ActivateAd()

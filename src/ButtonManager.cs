@@ -55,7 +55,7 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
         if (Input.GetKeyUp(KeyCode.Escape))
         {
             //Tuto
-            if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.TutorialActive)
+            if (Tutorial.TutorialManager.Instance.TutorialActive)
                 return;
 
             // While the exit confirmation is showing, the back key does nothing; only its own
@@ -133,7 +133,7 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
     /// </summary>
     public void DeactivePurchaseButtonPanel()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockUiButtons)
+        if (Tutorial.TutorialManager.Instance.LockUiButtons)
             return;
 
         InGameGuiManager.Instance.PurchaseButtonPanel.SetActive(false);
@@ -163,7 +163,7 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
     }
     public void DeactiveMissionsPanel()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockUiButtons)
+        if (Tutorial.TutorialManager.Instance.LockUiButtons)
             return;
 
         InGameGuiManager.Instance.MissionsPanel.SetActive(false);
@@ -184,34 +184,34 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
     /// </summary>
     public void OpenShopAndScrollToGem()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockUiButtons)
+        if (Tutorial.TutorialManager.Instance.LockUiButtons)
             return;
 
         InGameGuiManager.Instance.ShopPanel.SetActive(true);
         InGameGuiManager.Instance.panelActive = true;
         _activePanel = ActivePanel.Shop;
 
-        MonoBehaviourSingleton<UI.WaitScreen>.Instance.Active();
-        MonoBehaviourSingleton<UI.ShopVisualHandler>.Instance.Load(() =>
+        UI.WaitScreen.Instance.Active();
+        UI.ShopVisualHandler.Instance.Load(() =>
         {
-            MonoBehaviourSingleton<UI.ShopVisualHandler>.Instance.SnapToGemSection();
-            MonoBehaviourSingleton<UI.WaitScreen>.Instance.Deactive();
+            UI.ShopVisualHandler.Instance.SnapToGemSection();
+            UI.WaitScreen.Instance.Deactive();
         });
     }
     public void OpenShopAndScrollToCoin()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockUiButtons)
+        if (Tutorial.TutorialManager.Instance.LockUiButtons)
             return;
 
         InGameGuiManager.Instance.ShopPanel.SetActive(true);
         InGameGuiManager.Instance.panelActive = true;
         _activePanel = ActivePanel.Shop;
 
-        MonoBehaviourSingleton<UI.WaitScreen>.Instance.Active();
-        MonoBehaviourSingleton<UI.ShopVisualHandler>.Instance.Load(() =>
+        UI.WaitScreen.Instance.Active();
+        UI.ShopVisualHandler.Instance.Load(() =>
         {
-            MonoBehaviourSingleton<UI.ShopVisualHandler>.Instance.SnapToCoinSection();
-            MonoBehaviourSingleton<UI.WaitScreen>.Instance.Deactive();
+            UI.ShopVisualHandler.Instance.SnapToCoinSection();
+            UI.WaitScreen.Instance.Deactive();
         });
     }
     /// <summary>
@@ -240,7 +240,7 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
     }
     public void OpenMissionsPanel()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockMissions)
+        if (Tutorial.TutorialManager.Instance.LockMissions)
             return;
 
         InGameGuiManager.Instance.MissionsPanel.SetActive(true);
@@ -255,7 +255,7 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
     }
     public void OpenLeaderBoard()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockUiButtons)
+        if (Tutorial.TutorialManager.Instance.LockUiButtons)
             return;
 
         InGameGuiManager.Instance.LeaderBoardPanel.SetActive(true);
@@ -272,7 +272,7 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
     }
     public void OpenSettings()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockUiButtons)
+        if (Tutorial.TutorialManager.Instance.LockUiButtons)
             return;
 
         InGameGuiManager.Instance.SettingsPanel.SetActive(true);
@@ -389,7 +389,7 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
             // the panel afterwards.
             if (InGameGuiManager.Instance.PurchaseButtonPanel.GetComponent<PriceVisualizer>().Item.name.Contains("BuyButton"))
             {
-                MonoBehaviourSingleton<UI.BuyButtonsManager>.Instance.BuyButton();
+                UI.BuyButtonsManager.Instance.BuyButton();
             }
             else if (InGameGuiManager.Instance.PurchaseButtonPanel.GetComponent<PriceVisualizer>().Item.name == "Tile")
             {
@@ -477,7 +477,7 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
     }
     public void ShowAd()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockUiButtons)
+        if (Tutorial.TutorialManager.Instance.LockUiButtons)
             return;
 
         AdManager.Instance.ActivateAd();
@@ -487,14 +487,14 @@ public class ButtonManager : MonoBehaviourSingleton<ButtonManager>
     /// </summary>
     public void StartStage()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockStartStage)
+        if (Tutorial.TutorialManager.Instance.LockStartStage)
             return;
 
         GameManager.Instance.StartStage();
     }
     public void ForfeitStage()
     {
-        if (MonoBehaviourSingleton<Tutorial.TutorialManager>.Instance.LockStartStage)
+        if (Tutorial.TutorialManager.Instance.LockStartStage)
             return;
 
         GameManager.Instance.ForfeitStage();

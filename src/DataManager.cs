@@ -114,7 +114,7 @@ public class DataManager : MonoBehaviour
         while (operation.progress < 1) yield return null;
 
         _gameSceneLoaded = true;
-        MonoBehaviourSingleton<WaitScreen>.Instance.Deactive();
+        WaitScreen.Instance.Deactive();
     }
 
     #region Setter and Getter

@@ -204,7 +204,7 @@ namespace Game.Tests
             var folder = Play.PastTutorial();
             PlayerPrefs.SetInt("SPU", 3);
             var play = Play.Start(folder);
-            Assert.Equal("نصف قیمت", MonoBehaviourSingleton<AdButtonManager>.Instance.AdStatus.text);
+            Assert.Equal("نصف قیمت", AdButtonManager.Instance.AdStatus.text);
 
             play.Do("tap ShowAd", "wait 0.5");
             Assert.True(PowerUpManager.Instance.IsActive);
@@ -218,7 +218,7 @@ namespace Game.Tests
             Assert.Equal(AdManager.Status.UnAvailable, AdManager.Instance.Stat);
             Assert.Equal("10", play.Text("Price"));
             play.Wait(0.5f);
-            Assert.Matches("^2:[0-5][0-9]$", MonoBehaviourSingleton<AdButtonManager>.Instance.AdTimer.text);
+            Assert.Matches("^2:[0-5][0-9]$", AdButtonManager.Instance.AdTimer.text);
             Assert.True(play.Until(() => AdManager.Instance.Stat == AdManager.Status.Available, 185));
             Time.timeScale = 1;
         }
