@@ -226,7 +226,9 @@ namespace Game.Tests
         [Fact]
         public void ATapsellAdIgnoresTapsUntilThePowerUpAndTheCooldownAreOver()
         {
-            var play = Play.Start(Play.PastTutorial());
+            var folder = Play.PastTutorial();
+            PlayerPrefs.SetInt("SPU", 3); // a timed power-up: Get3Gem would end at once
+            var play = Play.Start(folder);
             var watched = MissionManager.Instance.Missions.Find(m => m.MissionType == MissionManager.MissionType.Watch10Ad);
             UnityEngine.Random.InitState(0); // the first Range(0, 100) is 72: Tapsell plays the ad
             play.Do("tap ShowAd", "wait 0.5", "tap ShowAd", "wait 0.5");
