@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The jobs that talk to the game's server (issue 5), against its stand-in on a free
+    /// <summary>The jobs that talk to the game's server, against its stand-in on a free
     /// loopback port.</summary>
     public sealed class ServerJobsTests : IDisposable
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The jobs the start opens (issue 3), each run as a player would from ./play.</summary>
+    /// <summary>The jobs the start opens, each run as a player would from ./play.</summary>
     public class StartJobsTests
     {
         private const string Greeting = "سلام، من کوتول خان فرمانرواي شهر آترو هستم.";

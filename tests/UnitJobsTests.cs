@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The units' jobs (issue 4): drag to move, merge and delete, and fight.</summary>
+    /// <summary>The units' jobs: drag to move, merge and delete, and fight.</summary>
     public class UnitJobsTests
     {
         private const string Archers = "[{\"Type\":0,\"Level\":1,\"TileIndex\":0},{\"Type\":0,\"Level\":1,\"TileIndex\":1},{\"Type\":1,\"Level\":1,\"TileIndex\":2}]";
