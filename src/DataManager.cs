@@ -545,8 +545,7 @@ public class DataManager : MonoBehaviour
         var isNeedUpdate = false;
         foreach (var value in _updateList)
         {
-            var need = value.Value;
-            if (!need) continue;
+            if (!value.Value) continue;
 
             isNeedUpdate = true;
             break;

@@ -26,8 +26,7 @@ public class EndChecker : MonoBehaviour
     {
         var objects =
             Physics2D.OverlapBoxAll(transform.position, new Vector2(2, 30), 0, _gameConstants.enemyLayer);
-        var num = objects.Length;
-        if (num != 0)
+        if (objects.Length != 0)
             collided = true;
     }
 

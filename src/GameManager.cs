@@ -123,7 +123,7 @@ public class GameManager : MonoBehaviour
     private void StageComplete()
     {
         SFXManager.Instance.Victory();
-        Instantiate(GameConstants.Instance.Gem.gameObject,
+        Instantiate(GameConstants.Instance.Gem,
             InGameGuiManager.Instance.StageText.GetComponent<RectTransform>().transform.position,
             Quaternion.identity).GetComponent<HardCurrency>().Collect();
 
@@ -373,7 +373,7 @@ public class GameManager : MonoBehaviour
             unitcontroller.AttackPower = GameConstants.Instance.Players[0].Units[
                                              GameConstants.Instance.Players[0].Units.Count - 1]
                                              .GetComponent<UnitBase>().AttackPower *
-                                         (long) Mathf.Pow(2,
+                                         Mathf.Pow(2,
                                              (level - 1) % GameConstants.Instance.Players[0].Units.Count);
             unitcontroller.BaseHealth = GameConstants.Instance.Players[0].Units[
                                             GameConstants.Instance.Players[0].Units.Count - 1]

@@ -49,7 +49,7 @@ public class MissionPanelCardManager : MonoBehaviour
         }
         
         // Casts to float so partial progress is not truncated to 0, e.g. 3 of 10 gives 0.3.
-        slider.GetComponent<Slider>().value = (float)value / (float)totalCount;
+        slider.GetComponent<Slider>().value = (float)value / totalCount;
         sliderText.GetComponent<Text>().text = $"{value}/{totalCount}";
         return false;
     }

@@ -980,7 +980,7 @@ namespace Tutorial
             DataManager.Instance.Stage = 3;
 
 
-            overlayMaskTransform.DOScale((Vector2)new Vector2(300, 50), .5f);
+            overlayMaskTransform.DOScale(new Vector2(300, 50), .5f);
             overlayMaskTransform.position = firstMissionsCard.position + Vector3.down * 0.6f;
             // This line moves the hand GameObject's transform, not handTransform. It works only if
             // both are the same object.
