@@ -562,9 +562,9 @@ public class DataManager : MonoBehaviour
         {
             if (NeedUpdate())
             {
-                var index = _updateList.Count;
+                var count = _updateList.Count;
 
-                for (var i = 0; i < index; i++)
+                for (var i = 0; i < count; i++)
                 {
                     var tag = "";
                     switch (i)
@@ -629,9 +629,9 @@ public class DataManager : MonoBehaviour
         if (!NeedUpdate())
             return;
 
-        var index = _updateList.Count;
+        var count = _updateList.Count;
 
-        for (var i = 0; i < index; i++)
+        for (var i = 0; i < count; i++)
         {
             var tag = "";
             switch (i)

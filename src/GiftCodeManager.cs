@@ -71,12 +71,12 @@ public class GiftCodeManager : MonoBehaviour
                 break;
             case ServerManager.CurrencyType.Gem:
                 // Gems arrive as one object that carries the whole amount.
-                var obj2 =
+                var gem =
                     Instantiate(GameConstants.Instance.Gem,
                         startPos + Vector3.right * Random.Range(-0.6f, 0.6f) +
                         Vector3.up * Random.Range(-0.6f, 0.6f), Quaternion.identity);
-                obj2.GetComponent<HardCurrency>().Value = remaining;
-                StartCoroutine(HandleCurrency(obj2, currency));
+                gem.GetComponent<HardCurrency>().Value = remaining;
+                StartCoroutine(HandleCurrency(gem, currency));
                 yield return new WaitForSeconds(0.1f);
                 break;
         }

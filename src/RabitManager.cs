@@ -65,8 +65,8 @@ public class RabitManager : MonoBehaviour
 
     private IEnumerator GenerateReward(Vector3 startPos)
     {
-        var z = Instantiate(GameConstants.Instance.UiCoin, startPos + Vector3.right * UnityEngine.Random.Range(-0.6f, 0.6f) + Vector3.up * UnityEngine.Random.Range(-0.6f, 0.6f), Quaternion.identity);
-        StartCoroutine(HandleCurrency(z));
+        var coin = Instantiate(GameConstants.Instance.UiCoin, startPos + Vector3.right * UnityEngine.Random.Range(-0.6f, 0.6f) + Vector3.up * UnityEngine.Random.Range(-0.6f, 0.6f), Quaternion.identity);
+        StartCoroutine(HandleCurrency(coin));
         yield return new WaitForSeconds(.1f);
     }
 

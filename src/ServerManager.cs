@@ -33,7 +33,7 @@ public class ServerManager : MonoBehaviour
         GameAnalytics.Initialize();
     }
 
-    private string GetURI()
+    private string GetLocalIPAddress()
     {
 
         foreach (IPAddress ip in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
@@ -128,7 +128,7 @@ public class ServerManager : MonoBehaviour
 
     public void SetItem(List<UserItem> userItems, System.Action onSucceed)
     {
-        var reg = new SetItemStruct()
+        var request = new SetItemStruct()
         {
             items = userItems
         };
@@ -144,12 +144,12 @@ public class ServerManager : MonoBehaviour
                         break;
                     }
             }
-        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(reg));
+        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(request));
     }
 
     public void SetTile(List<UserTile> userTiles, System.Action onSucceed)
     {
-        var reg = new TilesStruct()
+        var request = new TilesStruct()
         {
             userTiles = userTiles
         };
@@ -165,12 +165,12 @@ public class ServerManager : MonoBehaviour
                         break;
                     }
             }
-        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(reg));
+        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(request));
     }
 
     public void SetDeck(List<UnitInfoHolder> units, System.Action onSucceed)
     {
-        var reg = new Deck()
+        var request = new Deck()
         {
             deck = units
         };
@@ -185,12 +185,12 @@ public class ServerManager : MonoBehaviour
                         break;
                     }
             }
-        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(reg));
+        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(request));
     }
 
     public void SetCurrency(int currencyType, int amount, System.Action onSucceed)
     {
-        var reg = new CurrencyStruct()
+        var request = new CurrencyStruct()
         {
             currencyType = currencyType,
             amount = amount
@@ -206,12 +206,12 @@ public class ServerManager : MonoBehaviour
                         break;
                     }
             }
-        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(reg));
+        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(request));
     }
 
     public void SetUserName(string userName, System.Action onSucceed)
     {
-        var reg = new ChangeNameStruct()
+        var request = new ChangeNameStruct()
         {
             name = userName
         };
@@ -226,12 +226,12 @@ public class ServerManager : MonoBehaviour
                         break;
                     }
             }
-        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(reg));
+        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(request));
     }
 
     public void SetCode(string code, System.Action<Gift> onSucceed, System.Action onUsed, System.Action onWrongCode, System.Action onFail)
     {
-        var reg = new GiftCode()
+        var request = new GiftCode()
         {
             code = code
         };
@@ -264,7 +264,7 @@ public class ServerManager : MonoBehaviour
                         break;
                     }
             }
-        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(reg));
+        }, SystemInfo.deviceUniqueIdentifier, JsonConvert.SerializeObject(request));
     }
 
 

@@ -46,9 +46,9 @@ public class TileManager : MonoBehaviour
             InGameGuiManager.Instance.PurchaseButtonPanel.SetActive(true);
             InGameGuiManager.Instance.PurchaseButtonPanel.GetComponent<PriceVisualizer>().PriceText.GetComponent<UPersian.Components.RtlText>().text = price.ToString();
 
-            var Item = new UserItem() { level = GameManager.Instance.Tiles.IndexOf(gameObject), name = "Tile" };
+            var item = new UserItem() { level = GameManager.Instance.Tiles.IndexOf(gameObject), name = "Tile" };
 
-            InGameGuiManager.Instance.PurchaseButtonPanel.GetComponent<PriceVisualizer>().Item = Item;
+            InGameGuiManager.Instance.PurchaseButtonPanel.GetComponent<PriceVisualizer>().Item = item;
             InGameGuiManager.Instance.PurchaseButtonPanel.GetComponent<PriceVisualizer>().Price = price;
 
 

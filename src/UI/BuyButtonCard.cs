@@ -86,13 +86,13 @@ public class BuyButtonCard : MonoBehaviour
 
             // The item name carries the current side, so "BuyButtonShield" unlocks shield tiers
             // and plain "BuyButton" unlocks archer tiers when saved items are read back.
-            var n = BuyButtonsSwitchManager.Instance.CurrentState == BuyButtonsSwitchManager.SwitchStates.Shields
+            var side = BuyButtonsSwitchManager.Instance.CurrentState == BuyButtonsSwitchManager.SwitchStates.Shields
                 ? "Shield"
                 : "";
             UserItem userItem = new UserItem
             {
                 level = level,
-                name = "BuyButton" + n
+                name = "BuyButton" + side
             };
 
             InGameGuiManager.Instance.PurchaseButtonPanel.GetComponent<PriceVisualizer>().Item = userItem;
